@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace TestViewer
+{
+    public partial class TestViewerControl : UserControl
+    {
+    }
+}
