@@ -60,14 +60,13 @@ namespace TestViewer
         public void ExecuteSnapshot()
         {
             Size viewSize = new Size(this.ClientSize.Width, this.ClientSize.Height - this.ultraStatusBar1.Height);
-            using (Bitmap bitmap = new Bitmap(viewSize.Width, viewSize.Height))
+            Bitmap bitmap = new Bitmap(viewSize.Width, viewSize.Height);
+            using (Graphics graphics = Graphics.FromImage(bitmap))
             {
-                using (Graphics graphics = Graphics.FromImage(bitmap))
-                {
-                    graphics.CopyFromScreen(this.PointToScreen(Point.Empty), Point.Empty, viewSize);
-                }
-                Clipboard.SetImage(bitmap);
+                graphics.CopyFromScreen(this.PointToScreen(Point.Empty), Point.Empty, viewSize);
             }
+            // The clipboard keeps the bitmap: Mono hands it on only when another program asks for it.
+            Clipboard.SetImage(bitmap);
         }
 
         public unsafe void ExecuteSmoke()
