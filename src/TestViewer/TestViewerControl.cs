@@ -40,7 +40,7 @@ namespace TestViewer
                 this.keyboard = Module1.CreateKeyboard();
             }
             this.@params = playerParams;
-            this.player = Module1.CreatePlayer(this.Handle, this.ClientSize.Width, this.ClientSize.Height - this.ultraStatusBar1.Height,
+            this.player = Module1.CreatePlayer(this.Handle, this.ViewSize.Width, this.ViewSize.Height,
                 playerParams.renderType, playerParams.particleLibraryFilename, playerParams.effectName, playerParams.duration,
                 playerParams.caliber, playerParams.colorString, playerParams.randomRotation);
             Module1.SetCoreLight(this.player, this.panel[5].Checked);
@@ -48,22 +48,27 @@ namespace TestViewer
             this.timer1.Enabled = true;
         }
 
+        // The view is the client area above the status bar.
+        private Size ViewSize
+        {
+            get { return new Size(this.ClientSize.Width, this.ClientSize.Height - this.ultraStatusBar1.Height); }
+        }
+
         private unsafe void TestViewerControl_Resize(object sender, EventArgs e)
         {
             if (this.player != null)
             {
-                Module1.SetViewSize(this.player, this.ClientSize.Width, this.ClientSize.Height - this.ultraStatusBar1.Height);
+                Module1.SetViewSize(this.player, this.ViewSize.Width, this.ViewSize.Height);
                 this.RefreshWindowSize();
             }
         }
 
         public void ExecuteSnapshot()
         {
-            Size viewSize = new Size(this.ClientSize.Width, this.ClientSize.Height - this.ultraStatusBar1.Height);
-            Bitmap bitmap = new Bitmap(viewSize.Width, viewSize.Height);
+            Bitmap bitmap = new Bitmap(this.ViewSize.Width, this.ViewSize.Height);
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
-                graphics.CopyFromScreen(this.PointToScreen(Point.Empty), Point.Empty, viewSize);
+                graphics.CopyFromScreen(this.PointToScreen(Point.Empty), Point.Empty, this.ViewSize);
             }
             // The clipboard keeps the bitmap: Mono hands it on only when another program asks for it.
             Clipboard.SetImage(bitmap);
