@@ -342,17 +342,17 @@ namespace TestViewer
             if (this.Focused)
             {
                 Module1.KeyboardUpdate(this.keyboard);
-                bool shift = Module1.GetKeyStatus(this.keyboard, 0x10);
-                this.UpdateKeyboardControl(this.upControl, shift, Module1.GetKeyStatus(this.keyboard, 0x26));
-                this.UpdateKeyboardControl(this.downControl, shift, Module1.GetKeyStatus(this.keyboard, 40));
-                this.UpdateKeyboardControl(this.leftControl, shift, Module1.GetKeyStatus(this.keyboard, 0x25));
-                this.UpdateKeyboardControl(this.rightControl, shift, Module1.GetKeyStatus(this.keyboard, 0x27));
-                this.UpdateKeyboardControl(this.zoomInControl, shift, Module1.GetKeyStatus(this.keyboard, 0x21));
-                this.UpdateKeyboardControl(this.zoomOutControl, shift, Module1.GetKeyStatus(this.keyboard, 0x22));
-                this.rotUpPressed = Module1.GetKeyStatus(this.keyboard, 0x65);
-                this.rotDownPressed = Module1.GetKeyStatus(this.keyboard, 0x62);
-                this.rotLeftPressed = Module1.GetKeyStatus(this.keyboard, 0x61);
-                this.rotRightPressed = Module1.GetKeyStatus(this.keyboard, 0x63);
+                bool shift = Module1.GetKeyStatus(this.keyboard, (int) Keys.ShiftKey);
+                this.UpdateKeyboardControl(this.upControl, shift, Module1.GetKeyStatus(this.keyboard, (int) Keys.Up));
+                this.UpdateKeyboardControl(this.downControl, shift, Module1.GetKeyStatus(this.keyboard, (int) Keys.Down));
+                this.UpdateKeyboardControl(this.leftControl, shift, Module1.GetKeyStatus(this.keyboard, (int) Keys.Left));
+                this.UpdateKeyboardControl(this.rightControl, shift, Module1.GetKeyStatus(this.keyboard, (int) Keys.Right));
+                this.UpdateKeyboardControl(this.zoomInControl, shift, Module1.GetKeyStatus(this.keyboard, (int) Keys.PageUp));
+                this.UpdateKeyboardControl(this.zoomOutControl, shift, Module1.GetKeyStatus(this.keyboard, (int) Keys.PageDown));
+                this.rotUpPressed = Module1.GetKeyStatus(this.keyboard, (int) Keys.NumPad5);
+                this.rotDownPressed = Module1.GetKeyStatus(this.keyboard, (int) Keys.NumPad2);
+                this.rotLeftPressed = Module1.GetKeyStatus(this.keyboard, (int) Keys.NumPad1);
+                this.rotRightPressed = Module1.GetKeyStatus(this.keyboard, (int) Keys.NumPad3);
                 if (this.upControl.pressed)
                 {
                     Module1.Move(this.player, 0f, this.upControl.strength * 10f, 0f);
