@@ -458,34 +458,33 @@ namespace TestViewer
             MiveBex_Fireworks.PlayerEngine.ShowPlayer* player = this.player;
             if (player != null)
             {
-                float screeenRatio = Module1.GetScreeenRatio(player);
-                float num4 = (float) (1000.0 / ((double) screeenRatio));
-                float num2 = (float) (num4 / (((float) Math.Tan(0.39269909262657166)) * 2.0));
+                float screenRatio = Module1.GetScreeenRatio(player);
+                float viewHeight = (float) (1000.0 / screenRatio);
+                float distance = (float) (viewHeight / (((float) Math.Tan(0.39269909262657166)) * 2.0));
                 VSDSupport.Shell shell = this.@params.effectLibrary.ShellLibrary.GetShell(this.@params.effectName);
                 if (shell != null)
                 {
-                    float num5;
-                    float num3 = (float) ((((double) num4) / 1.5) * screeenRatio * 1.1f);
-                    float num = (float) (((double) (-num2)) * screeenRatio * 2.0);
-                    int shellType = shell.ShellType;
-                    if (shellType == 0)
+                    float x;
+                    float y = (float) (viewHeight / 1.5 * screenRatio * 1.1f);
+                    float z = (float) ((double) -distance * screenRatio * 2.0);
+                    if (shell.ShellType == 0)
                     {
-                        num5 = 0f;
-                        Module1.SetCamera(this.player, num5, num3, num, 0f, 0f, 0f);
+                        x = 0f;
+                        Module1.SetCamera(this.player, x, y, z, 0f, 0f, 0f);
                     }
                     else
                     {
-                        num5 = 0f * 0.5f;
-                        num3 *= 0.5f;
-                        num *= 0.5f;
-                        Module1.SetCamera(this.player, num5, num3, num, 0f, 0f, 0f);
+                        x = 0f * 0.5f;
+                        y *= 0.5f;
+                        z *= 0.5f;
+                        Module1.SetCamera(this.player, x, y, z, 0f, 0f, 0f);
                     }
                 }
                 else
                 {
-                    float num3 = (float) ((num4 / 1.5) * screeenRatio);
-                    float num5 = 0f;
-                    Module1.SetCamera(this.player, num5, num3, (float) (((double) (-num2)) * screeenRatio * 2.0), 0f, 0f, 0f);
+                    float y = (float) (viewHeight / 1.5 * screenRatio);
+                    float x = 0f;
+                    Module1.SetCamera(this.player, x, y, (float) ((double) -distance * screenRatio * 2.0), 0f, 0f, 0f);
                 }
             }
         }
