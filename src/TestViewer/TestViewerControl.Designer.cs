@@ -511,32 +511,29 @@ namespace TestViewer
         {
             if ((this.player != null) && this.refreshActive)
             {
-                int num;
                 MiveBex_Fireworks.ParticleEngine.ParticleManager* pParticleManager = this.player->pParticleManager;
-                int num3 = Module1.Count(pParticleManager) + Module1.CountSlowParticles(pParticleManager);
+                int countBefore = Module1.Count(pParticleManager) + Module1.CountSlowParticles(pParticleManager);
                 Module1.Erase(this.player, -1);
                 this.player->forceRedraw = 1;
                 Module1.Loop(this.player);
-                int num2 = Module1.Count(pParticleManager) + Module1.CountSlowParticles(pParticleManager);
-                MiveBex_Fireworks.PlayerEngine.ShowPlayer* player = this.player;
-                if (player->status != 2)
+                int countAfter = Module1.Count(pParticleManager) + Module1.CountSlowParticles(pParticleManager);
+                if (this.player->status != 2)
                 {
-                    if (num3 != 0)
+                    if (countBefore != 0)
                     {
-                        if (num2 == 0)
+                        if (countAfter == 0)
                         {
                             this.showClock = false;
                         }
                     }
-                    else if ((num2 == 0) && !this.showClock)
+                    else if ((countAfter == 0) && !this.showClock)
                     {
-                        num = this.hiddenCount + 1;
-                        this.hiddenCount = num;
-                        if (num >= 20)
+                        this.hiddenCount++;
+                        if (this.hiddenCount >= 20)
                         {
                             this.hiddenCount = 0;
                             this.showClock = true;
-                            Module1.Stop(player);
+                            Module1.Stop(this.player);
                             Module1.Start(this.player, 0);
                         }
                     }
