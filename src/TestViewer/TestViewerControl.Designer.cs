@@ -289,18 +289,16 @@ namespace TestViewer
 
         private void UpdateKeyboardControl(KeyboardControl keyboardControl, bool shift, bool pressed)
         {
-            bool lastPressed = true;
             if (shift)
             {
                 if (pressed)
                 {
-                    if (keyboardControl.lastPressed == lastPressed)
+                    if (keyboardControl.lastPressed)
                     {
                         keyboardControl.pressed = false;
-                        int delay = keyboardControl.delay;
-                        if (delay > 0)
+                        if (keyboardControl.delay > 0)
                         {
-                            keyboardControl.delay = delay - 1;
+                            keyboardControl.delay--;
                         }
                     }
                     else
@@ -322,10 +320,9 @@ namespace TestViewer
                 {
                     keyboardControl.pressed = false;
                     keyboardControl.lastPressed = false;
-                    int num2 = keyboardControl.delay;
-                    if (num2 > 0)
+                    if (keyboardControl.delay > 0)
                     {
-                        keyboardControl.delay = num2 - 1;
+                        keyboardControl.delay--;
                     }
                 }
             }
