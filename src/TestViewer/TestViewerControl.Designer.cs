@@ -185,11 +185,11 @@ namespace TestViewer
                 switch (this.mouseToolActive)
                 {
                     case 1:
-                        Module1.Rotate(this.player, ((float) (e.Y - this.oldY)) / 5f, ((float) (e.X - this.oldX)) / 5f, 0f);
+                        Module1.Rotate(this.player, (e.Y - this.oldY) / 5f, (e.X - this.oldX) / 5f, 0f);
                         break;
 
                     case 2:
-                        Module1.Move(this.player, (float) (this.oldX - e.X), (float) (e.Y - this.oldY), 0f);
+                        Module1.Move(this.player, this.oldX - e.X, e.Y - this.oldY, 0f);
                         break;
                 }
             }
@@ -206,11 +206,10 @@ namespace TestViewer
         {
             if (this.player != null)
             {
-                Point mousePosition = Control.MousePosition;
-                Point point2 = base.PointToClient(mousePosition);
-                if ((((point2.X >= 0) && (point2.Y >= 0)) && (point2.X < this.ClientSize.Width)) && (point2.Y < this.ClientSize.Height))
+                Point mousePosition = base.PointToClient(Control.MousePosition);
+                if ((((mousePosition.X >= 0) && (mousePosition.Y >= 0)) && (mousePosition.X < this.ClientSize.Width)) && (mousePosition.Y < this.ClientSize.Height))
                 {
-                    Module1.Move(this.player, 0f, 0f, (float) e.Delta);
+                    Module1.Move(this.player, 0f, 0f, e.Delta);
                 }
             }
         }
@@ -226,8 +225,8 @@ namespace TestViewer
         private unsafe void RefreshParticleCount()
         {
             MiveBex_Fireworks.ParticleEngine.ParticleManager* pParticleManager = this.player->pParticleManager;
-            int num = Module1.Count(pParticleManager) + Module1.CountSlowParticles(pParticleManager);
-            this.ultraStatusBar1.Panels[7].Text = "Particles: " + Convert.ToString(num);
+            int count = Module1.Count(pParticleManager) + Module1.CountSlowParticles(pParticleManager);
+            this.ultraStatusBar1.Panels[7].Text = "Particles: " + Convert.ToString(count);
         }
 
         private void RefreshWindowSize()
